@@ -8,6 +8,37 @@ namespace HFReaderDemo
 {
 	public partial class frmHFReaderDemo : System.Windows.Forms.Form
 	{
+        private byte Get_ParseMode = 0x00;
+        private bool fIsAppClose = false;
+        private bool fIsTestMode = false;
+        private bool fIsScanMode = false;
+        //Port numbers of the open ports
+        private System.Collections.Generic.List<int> AlreadyOpenPortList = new System.Collections.Generic.List<int>();
+        private string DSFIDAndUIDList = "";
+        private byte totalCardNumber = 0;
+        private byte UserDefineBlockSize = 0;
+        //No port open: the reader pages out and the reader commands disabled
+        private void InitializeBtnEnable()
+        {
+            tabControl1.TabPages.Remove(tpTestMode);
+            tabControl1.TabPages.Remove(tpScanMode);
+            tabControl1.TabPages.Remove(tpCoustomDataLen);
+            tabControl1.TabPages.Remove(tpTransparent);
+            gbpsetbaud.Enabled = false;
+            gbpebpsetting.Enabled = false;
+            groupBox9.Enabled = false;
+            groupBox16.Enabled = false;
+            gbpacc.Enabled = false;
+            gbpAFI.Enabled = false;
+            gbpDSFID.Enabled = false;
+            gbpOtherCmd.Enabled = false;
+            gbpRelay.Enabled = false;
+            gbpOutput.Enabled = false;
+            gbpWriteAddr.Enabled = false;
+            gbpANT.Enabled = false;
+            gbpScanTime.Enabled = false;
+            gbpReceiveChannel.Enabled = false;
+        }
         private void btnGetReaderInfo_Click(object sender, System.EventArgs e)
         {
             byte[] VersionInfo = new byte[2];
@@ -307,6 +338,80 @@ namespace HFReaderDemo
             CmdRet = StaticClassReaderA.SetParseMode(ref readerAddr, ref Parse_Style, portIndex);
             AddCmdLog("Set Parse Mode", CmdRet);
         }
+        //The reader-parameter groups of the commands each model offers
+        private void HFReader201Enable()
+        {
+            gbpRelay.Enabled = true;
+            gbpOutput.Enabled = true;
+            gbpWriteAddr.Enabled = true;
+            gbpANT.Enabled = true;
+            gbpScanTime.Enabled = true;
+        }
+        private void HFReader296AEnable()
+        {
+            HFReader201Enable();
+            gbpReceiveChannel.Enabled = true;
+        }
+        private void HFReader036SREnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader037SREnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader201LiteEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader201TEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader202AEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader202TEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader203AEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader203TEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader291Enable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader291FEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader291TEnanle()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader292AEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader292TEnanle()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader293AEnable()
+        {
+            HFReader201Enable();
+        }
+        private void HFReader293TEnanle()
+        {
+            HFReader201Enable();
+        }
         private void ClearReaderInformation()
         {
             tbReadInfoAddr.Text = "";
@@ -490,6 +595,50 @@ namespace HFReaderDemo
                 btnCloseComPort.Enabled = true;
             }		
 		}
+        private string HFReader000GetReturnCodeDesc(int cmdRet)
+        {
+            switch (cmdRet)
+            {
+                case 0x00: return "Success";
+                case 0x01: return "Command length wrong";
+                case 0x02: return "Command not supported";
+                case 0x03: return "Parameter out of range";
+                case 0x04: return "Command can't be executed now";
+                case 0x05: return "RF field is off";
+                case 0x06: return "EEPROM error";
+                case 0x0A: return "Inventory scan time overflowed";
+                case 0x0B: return "More tags than one inventory scan time could read";
+                case 0x0C: return "ISO error";
+                case 0x0E: return "No tag to operate";
+                case 0x0F: return "The tag reported an error:";
+                case 0x30: return "Communication error";
+                case 0x31: return "CRC error";
+                case 0x32: return "Reply length wrong";
+                case 0x33: return "Communication busy";
+                case 0x34: return "Busy executing a command";
+                case 0x35: return "Port already open";
+                case 0x36: return "Port closed";
+                case 0x37: return "Invalid handle";
+                case 0x38: return "Invalid port";
+                default: return "";
+            }
+        }
+        private string HFReader000GetErrorCodeDesc(byte errorCode)
+        {
+            switch (errorCode)
+            {
+                case 0x01: return "Command not supported";
+                case 0x02: return "Command not recognised";
+                case 0x03: return "Option not supported";
+                case 0x0F: return "Unknown error";
+                case 0x10: return "Block not available";
+                case 0x11: return "Block already locked, can't be locked again";
+                case 0x12: return "Block locked, its content can't be changed";
+                case 0x13: return "Block not programmed";
+                case 0x14: return "Block not locked";
+                default: return "";
+            }
+        }
         //Add log to Command Log TextBox
         private void AddCmdLog(string cmdStr, int cmdRet, byte errorCode)
         {
@@ -546,6 +695,7 @@ namespace HFReaderDemo
                     // Removal matches the entry text "COM" plus portIndex. That is the form used
                     // when the port was added.
                     cbAlreadyOpenedPortList.Items.Remove("COM" + portIndex.ToString());
+                    AlreadyOpenPortList.Remove(portIndex);
                     if (cbAlreadyOpenedPortList.Items.Count != 0)
                     {
                         cbAlreadyOpenedPortList.SelectedIndex = 0;
@@ -554,7 +704,6 @@ namespace HFReaderDemo
                         // The number after the "COM" prefix is parsed back out of the list text.
                         // This relies on entries being exactly "COM" plus the port number.
                         portIndex = Convert.ToInt16(s.Substring(3, s.Length - 3));
-                        AlreadyOpenPortList.Remove(portIndex);
                     }
                     else
                     {

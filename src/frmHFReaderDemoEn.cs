@@ -371,13 +371,9 @@ namespace HFReaderDemo
                 }
                 else
                 {
-                    // Preset marks are read back from the mask value. Below 0x10 the index is
-                    // value - 1; from 0x10 up it is (value >> 4) + 3. So 0x02 gives 1 and 0x20
-                    // gives 5.
-                    if (baScanModeData[6] < 0x10)
-                        cbScanModeSpaceMark.SelectedIndex = (baScanModeData[6] - 1);
-                    else
-                        cbScanModeSpaceMark.SelectedIndex = ((baScanModeData[6] >> 4) + 3);
+                    // Preset marks are one-hot, so the index is the position of the set bit:
+                    // 0x04 gives 2 and 0x40 gives 6.
+                    cbScanModeSpaceMark.SelectedIndex = Convert.ToString(baScanModeData[6], 2).Length - 1;
                 }
 
                 //End Mark
@@ -388,13 +384,10 @@ namespace HFReaderDemo
                 }
                 else
                 {
-                    if (baScanModeData[8] < 0x10)
-                        cbScanModeEndMark.SelectedIndex = (baScanModeData[8] - 1);
-                    else
-                        cbScanModeEndMark.SelectedIndex = ((baScanModeData[8] >> 4) + 3);
+                    cbScanModeEndMark.SelectedIndex = Convert.ToString(baScanModeData[8], 2).Length - 1;
                 }
 
-                if (baScanModeData[0] == 0x01)
+                if ((baScanModeData[0] & 0x01) == 0x01)
                 {
                     fIsScanMode = true;
                     timerScanMode.Enabled  = true;
@@ -699,7 +692,7 @@ namespace HFReaderDemo
                 MessageBox.Show("Open ComPort, Please");
             }
 
-            if ((rbAddressMode.Checked == true) && ((cbUIDListforInfo.Items.Count == 0) || (cbUIDListforInfo.SelectedItem == null)))
+            if ((rbtnUserAddressMode.Checked == true) && ((cbUserUidList.Items.Count == 0) || (cbUserUidList.SelectedItem == null)))
             {
                 MessageBox.Show("Select UID");
                 return;
@@ -724,11 +717,11 @@ namespace HFReaderDemo
             doomLockByteGetted = new Byte[blockCount];
 
             inAdrMode = 0xa0;
-            if (rbAddressMode.Checked == false)
+            if (rbtnUserAddressMode.Checked == false)
                 inAdrMode = 0xa1;
 
             if (rbtnUserAddressMode.Checked == true)
-                uid = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
+                uid = HexStringToByteArray(cbUserUidList.SelectedItem.ToString());
 
             FReaderRet = StaticClassReaderA.CustomizedReadMultipleBlock(ref readerAddr, ref inAdrMode, uid, firstBlock, blockCount, doomDataBytes, ref errCode, portIndex);
             if (FReaderRet == 0)
@@ -771,7 +764,7 @@ namespace HFReaderDemo
                 MessageBox.Show("Input Correct data");
                 return;
             }
-            if ((rbAddressMode.Checked == true) && ((cbUIDListforInfo.Items.Count == 0) || (cbUIDListforInfo.SelectedItem == null)))
+            if ((rbtnUserAddressMode.Checked == true) && ((cbUserUidList.Items.Count == 0) || (cbUserUidList.SelectedItem == null)))
             {
                 MessageBox.Show("Select UID");
                 return;
