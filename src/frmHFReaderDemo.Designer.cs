@@ -727,15 +727,15 @@ namespace HFReaderDemo
             this.gbpOtherCmd.Size = new Size(300, 50);
             this.gbpOtherCmd.Text = "Tag State";
             this.btnSelect.Location = new Point(8, 18);
-            this.btnSelect.Size = new Size(90, 23);
+            this.btnSelect.Size = new Size(84, 23);
             this.btnSelect.Text = "Select";
             this.btnSelect.Click += new EventHandler(this.btnSelect_Click);
-            this.btnStayQuite.Location = new Point(104, 18);
-            this.btnStayQuite.Size = new Size(90, 23);
+            this.btnStayQuite.Location = new Point(98, 18);
+            this.btnStayQuite.Size = new Size(84, 23);
             this.btnStayQuite.Text = "Stay Quiet";
             this.btnStayQuite.Click += new EventHandler(this.btnStayQuite_Click);
-            this.btnResetToReady.Location = new Point(200, 18);
-            this.btnResetToReady.Size = new Size(90, 23);
+            this.btnResetToReady.Location = new Point(188, 18);
+            this.btnResetToReady.Size = new Size(110, 23);
             this.btnResetToReady.Text = "Reset to Ready";
             this.btnResetToReady.Click += new EventHandler(this.btnResetToReady_Click);
             this.groupBox8.Controls.AddRange(new Control[] {this.btnGetSystemInfo, this.tbSystemInfoData, this.tbSystemInfo});
@@ -811,7 +811,7 @@ namespace HFReaderDemo
             this.btnReadSingleBlock.Text = "Read";
             this.btnReadSingleBlock.Click += new EventHandler(this.btnReadSingleBlock_Click);
             this.tbDataReaded.Location = new Point(236, 50);
-            this.tbDataReaded.Size = new Size(246, 20);
+            this.tbDataReaded.Size = new Size(236, 20);
             this.label22.Location = new Point(8, 85);
             this.label22.Size = new Size(70, 20);
             this.label22.Text = "Data (hex)";
@@ -946,7 +946,7 @@ namespace HFReaderDemo
             this.radioButton20.Size = new Size(90, 24);
             this.radioButton20.Text = "Off";
             this.groupBox23.Controls.AddRange(new Control[] {this.rbScanModeWithComAddr, this.rbScanModeNoComAddr});
-            this.groupBox23.Location = new Point(4, 68);
+            this.groupBox23.Location = new Point(4, 74);
             this.groupBox23.Size = new Size(96, 66);
             this.groupBox23.Text = "Reader Address";
             this.rbScanModeWithComAddr.Location = new Point(8, 18);
@@ -956,7 +956,7 @@ namespace HFReaderDemo
             this.rbScanModeNoComAddr.Size = new Size(80, 24);
             this.rbScanModeNoComAddr.Text = "Without";
             this.groupBox24.Controls.AddRange(new Control[] {this.rbScanModeWithUID, this.rbScanModeNoUID});
-            this.groupBox24.Location = new Point(103, 68);
+            this.groupBox24.Location = new Point(103, 74);
             this.groupBox24.Size = new Size(96, 66);
             this.groupBox24.Text = "UID";
             this.rbScanModeWithUID.Location = new Point(8, 18);
@@ -966,7 +966,7 @@ namespace HFReaderDemo
             this.rbScanModeNoUID.Size = new Size(80, 24);
             this.rbScanModeNoUID.Text = "Without";
             this.groupBox25.Controls.AddRange(new Control[] {this.rbScanModeIncludeSpecifyBlock, this.rbScanModeExcludeSpecifyBlock});
-            this.groupBox25.Location = new Point(202, 68);
+            this.groupBox25.Location = new Point(202, 74);
             this.groupBox25.Size = new Size(96, 66);
             this.groupBox25.Text = "Block Data";
             this.rbScanModeIncludeSpecifyBlock.Location = new Point(8, 18);
@@ -978,7 +978,7 @@ namespace HFReaderDemo
             this.rbScanModeExcludeSpecifyBlock.Text = "Exclude";
             this.rbScanModeExcludeSpecifyBlock.Click += new EventHandler(this.rbScanModeExcludeSpecifyBlock_Click);
             this.groupBox26.Controls.AddRange(new Control[] {this.rbScanModeWithSecWord, this.rbScanModeNoSecWord});
-            this.groupBox26.Location = new Point(301, 68);
+            this.groupBox26.Location = new Point(301, 74);
             this.groupBox26.Size = new Size(96, 66);
             this.groupBox26.Text = "Security Word";
             this.rbScanModeWithSecWord.Location = new Point(8, 18);
@@ -988,7 +988,7 @@ namespace HFReaderDemo
             this.rbScanModeNoSecWord.Size = new Size(80, 24);
             this.rbScanModeNoSecWord.Text = "Without";
             this.groupBox27.Controls.AddRange(new Control[] {this.rbScanModeHex, this.rbScanModeAscii});
-            this.groupBox27.Location = new Point(400, 68);
+            this.groupBox27.Location = new Point(400, 74);
             this.groupBox27.Size = new Size(96, 66);
             this.groupBox27.Text = "Format";
             this.rbScanModeHex.Location = new Point(8, 18);
@@ -998,7 +998,7 @@ namespace HFReaderDemo
             this.rbScanModeAscii.Size = new Size(80, 24);
             this.rbScanModeAscii.Text = "ASCII";
             this.groupBox28.Controls.AddRange(new Control[] {this.rbScanModeSwitchRF, this.rbScanModeNotSwitchRF});
-            this.groupBox28.Location = new Point(499, 68);
+            this.groupBox28.Location = new Point(499, 74);
             this.groupBox28.Size = new Size(96, 66);
             this.groupBox28.Text = "Switch RF";
             this.rbScanModeSwitchRF.Location = new Point(8, 18);
@@ -1008,7 +1008,7 @@ namespace HFReaderDemo
             this.rbScanModeNotSwitchRF.Size = new Size(80, 24);
             this.rbScanModeNotSwitchRF.Text = "No";
             this.groupBox29.Controls.AddRange(new Control[] {this.rbScanModeBuzzerOn, this.rbScanModeBuzzerOff});
-            this.groupBox29.Location = new Point(598, 68);
+            this.groupBox29.Location = new Point(598, 74);
             this.groupBox29.Size = new Size(96, 66);
             this.groupBox29.Text = "Buzzer";
             this.rbScanModeBuzzerOn.Location = new Point(8, 18);
@@ -1018,7 +1018,7 @@ namespace HFReaderDemo
             this.rbScanModeBuzzerOff.Size = new Size(80, 24);
             this.rbScanModeBuzzerOff.Text = "Off";
             this.groupBox30.Controls.AddRange(new Control[] {this.rbScanModeLedFlicker, this.rbScanModeLedNoFlicker});
-            this.groupBox30.Location = new Point(697, 68);
+            this.groupBox30.Location = new Point(697, 74);
             this.groupBox30.Size = new Size(96, 66);
             this.groupBox30.Text = "LED";
             this.rbScanModeLedFlicker.Location = new Point(8, 18);
@@ -1028,7 +1028,7 @@ namespace HFReaderDemo
             this.rbScanModeLedNoFlicker.Size = new Size(80, 24);
             this.rbScanModeLedNoFlicker.Text = "No flicker";
             this.groupBox31.Controls.AddRange(new Control[] {this.label25, this.cbScanModeStartBlock, this.label26, this.cbScanModeBlockCount, this.label27, this.cbScanModeStartByte, this.label28, this.cbScanModeByteCount});
-            this.groupBox31.Location = new Point(4, 134);
+            this.groupBox31.Location = new Point(4, 144);
             this.groupBox31.Size = new Size(262, 80);
             this.groupBox31.Text = "Block Range";
             this.label25.Location = new Point(8, 21);
@@ -1056,7 +1056,7 @@ namespace HFReaderDemo
             this.cbScanModeByteCount.Size = new Size(50, 21);
             this.cbScanModeByteCount.Items.AddRange(new object[] {"0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12", "13", "14", "15", "16", "17", "18", "19", "20", "21", "22", "23", "24", "25", "26", "27", "28", "29", "30", "31"});
             this.groupBox10.Controls.AddRange(new Control[] {this.cbScanModeSpaceMark, this.checkBScanModeCoustomSpaceMark, this.tbScanModeCoustomSpaceMark});
-            this.groupBox10.Location = new Point(270, 134);
+            this.groupBox10.Location = new Point(270, 144);
             this.groupBox10.Size = new Size(200, 80);
             this.groupBox10.Text = "Separator Mark";
             this.cbScanModeSpaceMark.Location = new Point(8, 18);
@@ -1068,7 +1068,7 @@ namespace HFReaderDemo
             this.tbScanModeCoustomSpaceMark.Location = new Point(94, 44);
             this.tbScanModeCoustomSpaceMark.Size = new Size(60, 20);
             this.groupBox14.Controls.AddRange(new Control[] {this.cbScanModeEndMark, this.checkBScanModeCoustomEndMark, this.tbScanModeCoustomEndMark});
-            this.groupBox14.Location = new Point(474, 134);
+            this.groupBox14.Location = new Point(474, 144);
             this.groupBox14.Size = new Size(200, 80);
             this.groupBox14.Text = "End Mark";
             this.cbScanModeEndMark.Location = new Point(8, 18);
@@ -1080,7 +1080,7 @@ namespace HFReaderDemo
             this.tbScanModeCoustomEndMark.Location = new Point(94, 44);
             this.tbScanModeCoustomEndMark.Size = new Size(60, 20);
             this.groupBox15.Controls.AddRange(new Control[] {this.radioButton5, this.radioButton6});
-            this.groupBox15.Location = new Point(678, 134);
+            this.groupBox15.Location = new Point(678, 144);
             this.groupBox15.Size = new Size(120, 80);
             this.groupBox15.Text = "Display";
             this.radioButton5.Location = new Point(8, 18);
@@ -1091,8 +1091,8 @@ namespace HFReaderDemo
             this.radioButton6.Size = new Size(100, 24);
             this.radioButton6.Text = "ASCII";
             this.groupBox32.Controls.AddRange(new Control[] {this.label42, this.btnStartScanMode, this.btnStopScanMode, this.button2, this.button3, this.btnDisplayOn, this.btnDisplayOff, this.btnCleanScanModeData, this.label29, this.textBox1});
-            this.groupBox32.Location = new Point(4, 218);
-            this.groupBox32.Size = new Size(262, 318);
+            this.groupBox32.Location = new Point(4, 228);
+            this.groupBox32.Size = new Size(262, 308);
             this.groupBox32.Text = "Scan Mode";
             this.label42.Location = new Point(8, 21);
             this.label42.Size = new Size(246, 20);
@@ -1131,13 +1131,13 @@ namespace HFReaderDemo
             this.textBox1.Location = new Point(134, 168);
             this.textBox1.Size = new Size(60, 20);
             this.groupBox33.Controls.AddRange(new Control[] {this.tbScanModeData});
-            this.groupBox33.Location = new Point(270, 218);
-            this.groupBox33.Size = new Size(528, 318);
+            this.groupBox33.Location = new Point(270, 228);
+            this.groupBox33.Size = new Size(528, 308);
             this.groupBox33.Text = "Scan Mode Data";
             this.tbScanModeData.Location = new Point(8, 18);
             this.tbScanModeData.Multiline = true;
             this.tbScanModeData.ScrollBars = ScrollBars.Vertical;
-            this.tbScanModeData.Size = new Size(512, 290);
+            this.tbScanModeData.Size = new Size(512, 280);
             this.tpCoustomDataLen.Controls.AddRange(new Control[] {this.groupBox34, this.groupBox35, this.groupBox36, this.groupBox37});
             this.tpCoustomDataLen.Text = "Custom Block Length";
             this.groupBox34.Controls.AddRange(new Control[] {this.label30, this.cbUserBlockSizeSet, this.btnSetUserBlockSize, this.btnGetUserBlockSize, this.label31, this.tbUserBlockSizeGet});
