@@ -772,11 +772,11 @@ namespace HFReaderDemo
             this.tbDSFID.Size = new Size(40, 20);
             this.btnWriteDSFID.Location = new Point(54, 18);
             this.btnWriteDSFID.Size = new Size(85, 23);
-            this.btnWriteDSFID.Text = "Write";
+            this.btnWriteDSFID.Text = "Write DSFID";
             this.btnWriteDSFID.Click += new EventHandler(this.btnWriteDSFID_Click);
             this.btnLockDSFID.Location = new Point(145, 18);
             this.btnLockDSFID.Size = new Size(85, 23);
-            this.btnLockDSFID.Text = "Lock";
+            this.btnLockDSFID.Text = "Lock DSFID";
             this.btnLockDSFID.Click += new EventHandler(this.btnLockDSFID_Click);
             this.groupBox11.Controls.AddRange(new Control[] {this.label18, this.cbWriteType, this.label19, this.cbBlockSize, this.label20, this.cbMaxBlockNum, this.label21, this.cbBlockNumToOperation, this.btnReadSingleBlock, this.tbDataReaded, this.label22, this.tbDataToWrite, this.btnWriteSingleBlock, this.btnLcokBlock, this.label23, this.cbBeginBlok, this.label24, this.cbEndBlockNum, this.btnReadMultiBlock});
             this.groupBox11.Location = new Point(312, 144);
