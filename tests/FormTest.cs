@@ -72,10 +72,11 @@ namespace HFReaderDemo.Tests
             Click("btnOpenComPort");
         }
 
-        // The rows of the block list the last multiple block read opened, "block data" each.
+        // The rows, "block data" each, of the block list a multiple block read opened; closes it.
         protected string[] SubFormRows()
         {
-            frmMultipleBlockDataList sub = Application.OpenForms.OfType<frmMultipleBlockDataList>().Last();
+            frmMultipleBlockDataList sub = Application.OpenForms.OfType<frmMultipleBlockDataList>().Single();
+            sub.Close();
             return sub.ListView1.Items.Cast<ListViewItem>().Select(i => i.Text + " " + i.SubItems[1].Text).ToArray();
         }
 

@@ -103,6 +103,12 @@ namespace HFReaderDemo.Tests
             Pick("cbUserEndBlockNumber", 2);
             Click("btnUserReadMultiBlock");
             Assert.Equal(new[] { "0 00 000000000000", "1 00 A1A2A3A4A5A6", "2 00 000000000000" }, SubFormRows());
+            Pick("cbUIDListforInfo", T2);
+            Click("btnSelect");
+            Click("rbtnUserSelectMode");
+            Click("btnUserReadMultiBlock");
+            Assert.Equal("1 00 A1A2A3A4A5A6", SubFormRows()[1]);
+            Click("btnResetToReady");
         }
 
         [Fact]

@@ -30,15 +30,15 @@ namespace HFReaderDemo.Tests
         [Fact]
         public void ClosingOnePortLeavesTheOtherUsableAndTheClosedOneCanReopen()
         {
-            Open(2);
-            Open(3);
-            Pick("cbAlreadyOpenedPortList", "COM2");
+            Open(0);
+            Open(0);
+            Pick("cbAlreadyOpenedPortList", "COM1");
             Click("btnCloseComPort");
-            Assert.Equal(new[] { "COM3" }, Items("cbAlreadyOpenedPortList"));
+            Assert.Equal(new[] { "COM2" }, Items("cbAlreadyOpenedPortList"));
             Click("btnGetReaderInfo");
             Assert.Contains("Get Reader Information: Success", Log);
-            Open(2);
-            Assert.Equal(new[] { "COM3", "COM2" }, Items("cbAlreadyOpenedPortList"));
+            Open(1);
+            Assert.Equal(new[] { "COM2", "COM1" }, Items("cbAlreadyOpenedPortList"));
             Assert.Contains("Get Reader Information: Success", Log);
         }
 
