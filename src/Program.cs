@@ -8,7 +8,6 @@ namespace HFReaderDemo
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
             Application.Run(new frmHFReaderDemo());
         }
     }

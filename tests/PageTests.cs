@@ -116,21 +116,19 @@ namespace HFReaderDemo.Tests
         {
             Open(1);
             Page("tpTransparent");
-            Set("tbCmdTramsparentWrite", "FFFFFFFF20 02 21 0A DEADBEEF");
-            Click("btnTransparentWrite");
-            Assert.Equal("00 ", Text("tbResponeTramsparentWrite"));
-            Set("tbCmdTramsparentRead", "04 02 20 0A");
-            Click("btnTransparentRead");
-            Assert.Equal("00 DE AD BE EF ", Text("tbResponeTramsparentRead"));
-            Set("tbCmdTramsparentRead", "0B 22 20 " + T3 + " 00");
-            Click("btnTransparentRead");
-            Assert.Equal("00 00 00 00 00 00 00 00 00 ", Text("tbResponeTramsparentRead"));
-            Set("tbCmdTramsparentRead", "02 02 99");
-            Click("btnTransparentRead");
-            Assert.Equal("01 01 ", Text("tbResponeTramsparentRead"));
-            Set("btnCmdTransparentSpecifyResponeTime", "0010 01 02 2B");
-            Click("btnTransparentSpecifyResponeTime");
-            Assert.StartsWith("00 0F 8A 6B 1C 2D 3E 4F 04 E0 ", Text("tbResponeTransparentSpecifyResponeTime"));
+            Assert.Equal("00 ", Send("tbCmdTramsparentWrite", "FFFFFFFF20 02 21 0A DEADBEEF", "btnTransparentWrite", "tbResponeTramsparentWrite"));
+            Assert.Equal("00 DE AD BE EF ", Send("tbCmdTramsparentRead", "04 02 20 0A", "btnTransparentRead", "tbResponeTramsparentRead"));
+            Assert.Equal("00 00 00 00 00 00 00 00 00 ", Send("tbCmdTramsparentRead", "0B 22 20 " + T3 + " 00", "btnTransparentRead", "tbResponeTramsparentRead"));
+            Assert.Equal("01 01 ", Send("tbCmdTramsparentRead", "02 02 99", "btnTransparentRead", "tbResponeTramsparentRead"));
+            Assert.StartsWith("00 0F 8A 6B 1C 2D 3E 4F 04 E0 ", Send("btnCmdTransparentSpecifyResponeTime", "0010 01 02 2B",
+                "btnTransparentSpecifyResponeTime", "tbResponeTransparentSpecifyResponeTime"));
+        }
+
+        private string Send(string box, string command, string button, string response)
+        {
+            Set(box, command);
+            Click(button);
+            return Text(response);
         }
 
         private bool Swallowed(string box, char key)

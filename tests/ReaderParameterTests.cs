@@ -40,6 +40,12 @@ namespace HFReaderDemo.Tests
             Open(1);
             Assert.Equal(new[] { "COM2", "COM1" }, Items("cbAlreadyOpenedPortList"));
             Assert.Contains("Get Reader Information: Success", Log);
+            Click("btnCloseComPort");
+            Click("btnCloseComPort");
+            Assert.Empty(Items("cbAlreadyOpenedPortList"));
+            Assert.Equal(new[] { "", "FF" }, new[] { Text("tbReaderInfoType"), Text("tbReaderAddr") });
+            Assert.Equal(2, C<TabControl>("tabControl1").TabPages.Count);
+            Assert.False(Enabled("gbpRelay"));
         }
 
         [Fact]

@@ -94,34 +94,28 @@ namespace HFReaderDemo.Tests
             Click("btnStopScanMode");
         }
 
-        private byte ParseMode()
+        // Clicks a parse-mode choice and reads the mode byte back from the reader.
+        private void ParseModeAfter(string choice, int expected)
         {
+            Click(choice);
             Click("btnGetReaderInfo");
-            return (byte)C<object>("Get_ParseMode");
+            Assert.Equal(expected, (byte)C<object>("Get_ParseMode"));
         }
 
         [Fact]
         public void ParseModeChangesOnlyTheBitsOfTheChoiceMade()
         {
             Open(2);
-            Click("radioButton3");
-            Assert.Equal(0x20, ParseMode());
-            Click("rbParseModeDPPM");
-            Assert.Equal(0x21, ParseMode());
-            Click("rbModulation100");
-            Assert.Equal(0xA1, ParseMode());
-            Click("button1");
-            Assert.Equal(0xA1, ParseMode());
+            ParseModeAfter("radioButton3", 0x20);
+            ParseModeAfter("rbParseModeDPPM", 0x21);
+            ParseModeAfter("rbModulation100", 0xA1);
+            ParseModeAfter("button1", 0xA1);
             Check("radioButton1");
             Pick("comboBox_baud2", 3);
-            Click("button1");
-            Assert.Equal(0xAF, ParseMode());
-            Click("radioButton4");
-            Assert.Equal(0x8F, ParseMode());
-            Click("rbParseModeWPPM");
-            Assert.Equal(0x8E, ParseMode());
-            Click("rbModulation10");
-            Assert.Equal(0x0E, ParseMode());
+            ParseModeAfter("button1", 0xAF);
+            ParseModeAfter("radioButton4", 0x8F);
+            ParseModeAfter("rbParseModeWPPM", 0x8E);
+            ParseModeAfter("rbModulation10", 0x0E);
         }
 
         [Fact]

@@ -370,6 +370,15 @@ namespace ReaderA
             return ret;
         }
 
+        // The tag a block command reaches, if it has the block.
+        private static int TagBlock(ref byte ComAdr, int PortIndex, byte State, byte[] UID, int BlockNum, ref byte ErrorCode, out Tag t)
+        {
+            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            if (ret == 0x00 && BlockNum >= t.Locked.Length)
+                return TagError(ref ErrorCode, 0x10);
+            return ret;
+        }
+
         // Copies block b of the tag into data at offset, as far as data reaches.
         private static void CopyBlock(Tag t, int b, byte[] data, int offset)
         {
@@ -379,11 +388,9 @@ namespace ReaderA
         public static int ReadSingleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, ref byte BlockSecStatus, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
             if (ret != 0x00)
                 return ret;
-            if (BlockNum >= t.Locked.Length)
-                return TagError(ref ErrorCode, 0x10);
             BlockSecStatus = (byte)(t.Locked[BlockNum] ? 1 : 0);
             CopyBlock(t, BlockNum, Data, 0);
             return 0x00;
@@ -392,11 +399,9 @@ namespace ReaderA
         public static int ReadMultipleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, byte BlockCount, byte[] BlockSecStatus, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum + BlockCount - 1, ref ErrorCode, out t);
             if (ret != 0x00)
                 return ret;
-            if (BlockNum + BlockCount > t.Locked.Length)
-                return TagError(ref ErrorCode, 0x10);
             for (int i = 0; i < BlockCount && i < BlockSecStatus.Length; i++)
             {
                 BlockSecStatus[i] = (byte)(t.Locked[BlockNum + i] ? 1 : 0);
@@ -408,11 +413,9 @@ namespace ReaderA
         public static int WriteSingleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
             if (ret != 0x00)
                 return ret;
-            if (BlockNum >= t.Locked.Length)
-                return TagError(ref ErrorCode, 0x10);
             if (t.Locked[BlockNum])
                 return TagError(ref ErrorCode, 0x12);
             Array.Copy(Data, 0, t.Memory, BlockNum * t.BlockSize, Math.Min(t.BlockSize, Data.Length));
@@ -422,11 +425,9 @@ namespace ReaderA
         public static int LockBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
             if (ret != 0x00)
                 return ret;
-            if (BlockNum >= t.Locked.Length)
-                return TagError(ref ErrorCode, 0x10);
             if (t.Locked[BlockNum])
                 return TagError(ref ErrorCode, 0x11);
             t.Locked[BlockNum] = true;
