@@ -476,7 +476,7 @@ namespace ReaderA
 
         // The customized commands see the memory as one run of bytes cut in blocks of the user
         // block length; a block is locked when any tag block under it is.
-        private static int UserBlock(ref byte ComAdr, int PortIndex, byte Mode, byte[] UID, int block, out Tag t, out int start, out int length, out bool locked)
+        private static int UserBlock(ref byte ComAdr, int PortIndex, byte Mode, byte[] UID, int block, ref byte ErrorCode, out Tag t, out int start, out int length, out bool locked)
         {
             start = length = 0;
             locked = false;
@@ -486,7 +486,7 @@ namespace ReaderA
             length = Readers[PortIndex].UserBlockLength;
             start = block * length;
             if (length == 0 || start + length > t.Memory.Length)
-                return 0x10;
+                return TagError(ref ErrorCode, 0x10);
             for (int b = start / t.BlockSize; b <= (start + length - 1) / t.BlockSize; b++)
                 locked |= t.Locked[b];
             return 0x00;
@@ -499,9 +499,7 @@ namespace ReaderA
             bool locked;
             for (int b = first; b < first + count; b++)
             {
-                int ret = UserBlock(ref ComAdr, PortIndex, Mode, UID, b, out t, out start, out length, out locked);
-                if (ret == 0x10)
-                    return TagError(ref ErrorCode, 0x10);
+                int ret = UserBlock(ref ComAdr, PortIndex, Mode, UID, b, ref ErrorCode, out t, out start, out length, out locked);
                 if (ret != 0x00)
                     return ret;
                 if (offset < Data.Length)
@@ -527,9 +525,9 @@ namespace ReaderA
             Tag t;
             int start, length;
             bool locked;
-            int ret = UserBlock(ref ComAdr, PortIndex, Mode, UID, BlockNum, out t, out start, out length, out locked);
-            if (ret == 0x10 || locked)
-                return TagError(ref ErrorCode, (byte)(locked ? 0x12 : 0x10));
+            int ret = UserBlock(ref ComAdr, PortIndex, Mode, UID, BlockNum, ref ErrorCode, out t, out start, out length, out locked);
+            if (locked)
+                return TagError(ref ErrorCode, 0x12);
             if (ret == 0x00)
                 Array.Copy(Data, 0, t.Memory, start, Math.Min(Math.Min(length, BlockLength), Data.Length));
             return ret;
