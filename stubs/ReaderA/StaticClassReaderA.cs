@@ -370,38 +370,56 @@ namespace ReaderA
             return ret;
         }
 
-        // The tag a block command reaches, if it has the block.
-        private static int TagBlock(ref byte ComAdr, int PortIndex, byte State, byte[] UID, int BlockNum, ref byte ErrorCode, out Tag t)
-        {
-            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
-            if (ret == 0x00 && BlockNum >= t.Locked.Length)
-                return TagError(ref ErrorCode, 0x10);
-            return ret;
-        }
-
         // Copies block b of the tag into data at offset, as far as data reaches.
         private static void CopyBlock(Tag t, int b, byte[] data, int offset)
         {
             Array.Copy(t.Memory, b * t.BlockSize, data, offset, Math.Max(0, Math.Min(t.BlockSize, data.Length - offset)));
         }
 
+        // An ISO 15693 block command on the tag, 0x20 read, 0x21 write or 0x22 lock, with the
+        // block's bytes at offset in data: 0x00, or the tag's error code.
+        private static byte BlockCommand(Tag t, byte command, int block, byte[] data, int offset)
+        {
+            if (block < 0 || block >= t.Locked.Length)
+                return 0x10;
+            if (command == 0x20)
+                CopyBlock(t, block, data, offset);
+            else if (t.Locked[block])
+                return (byte)(command == 0x21 ? 0x12 : 0x11);
+            else if (command == 0x22)
+                t.Locked[block] = true;
+            else
+                Array.Copy(data, offset, t.Memory, block * t.BlockSize, Math.Min(t.BlockSize, data.Length - offset));
+            return 0x00;
+        }
+
+        // The tag the flags reach runs the block command: 0x00, or 0x0F with the tag's error code.
+        private static int Block(ref byte ComAdr, int PortIndex, byte State, byte[] UID, byte command, int BlockNum, byte[] Data, ref byte ErrorCode, out Tag t)
+        {
+            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
+            if (ret != 0x00)
+                return ret;
+            byte code = BlockCommand(t, command, BlockNum, Data, 0);
+            return code == 0x00 ? 0x00 : TagError(ref ErrorCode, code);
+        }
+
         public static int ReadSingleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, ref byte BlockSecStatus, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
-            if (ret != 0x00)
-                return ret;
-            BlockSecStatus = (byte)(t.Locked[BlockNum] ? 1 : 0);
-            CopyBlock(t, BlockNum, Data, 0);
-            return 0x00;
+            int ret = Block(ref ComAdr, PortIndex, State, UID, 0x20, BlockNum, Data, ref ErrorCode, out t);
+            if (ret == 0x00)
+                BlockSecStatus = (byte)(t.Locked[BlockNum] ? 1 : 0);
+            return ret;
         }
 
         public static int ReadMultipleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, byte BlockCount, byte[] BlockSecStatus, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum + BlockCount - 1, ref ErrorCode, out t);
+            int ret = TagFor(ref ComAdr, PortIndex, (State & 0x01) == 0x01, UID, false, out t);
             if (ret != 0x00)
                 return ret;
+            if (BlockNum + BlockCount > t.Locked.Length)
+                return TagError(ref ErrorCode, 0x10);
             for (int i = 0; i < BlockCount && i < BlockSecStatus.Length; i++)
             {
                 BlockSecStatus[i] = (byte)(t.Locked[BlockNum + i] ? 1 : 0);
@@ -413,25 +431,13 @@ namespace ReaderA
         public static int WriteSingleBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, byte[] Data, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
-            if (ret != 0x00)
-                return ret;
-            if (t.Locked[BlockNum])
-                return TagError(ref ErrorCode, 0x12);
-            Array.Copy(Data, 0, t.Memory, BlockNum * t.BlockSize, Math.Min(t.BlockSize, Data.Length));
-            return 0x00;
+            return Block(ref ComAdr, PortIndex, State, UID, 0x21, BlockNum, Data, ref ErrorCode, out t);
         }
 
         public static int LockBlock(ref byte ComAdr, ref byte State, byte[] UID, byte BlockNum, ref byte ErrorCode, int PortIndex)
         {
             Tag t;
-            int ret = TagBlock(ref ComAdr, PortIndex, State, UID, BlockNum, ref ErrorCode, out t);
-            if (ret != 0x00)
-                return ret;
-            if (t.Locked[BlockNum])
-                return TagError(ref ErrorCode, 0x11);
-            t.Locked[BlockNum] = true;
-            return 0x00;
+            return Block(ref ComAdr, PortIndex, State, UID, 0x22, BlockNum, null, ref ErrorCode, out t);
         }
 
         // AFI and DSFID: write (value set) or lock (value null); 0x12 once locked.
@@ -553,6 +559,8 @@ namespace ReaderA
             List<byte> frame = new List<byte> { 0x00 };
             int block = req.Length > p ? req[p] : -1;
             byte command = req.Length > 1 ? req[1] : (byte)0;
+            byte[] data = command == 0x20 ? new byte[t.BlockSize] : req;
+            byte code;
             if (command == 0x2B)
             {
                 frame.Add(0x0F);
@@ -561,16 +569,10 @@ namespace ReaderA
             }
             else if (command < 0x20 || command > 0x22)
                 frame = new List<byte> { 0x01, 0x01 };
-            else if (block < 0 || block >= t.Locked.Length)
-                frame = new List<byte> { 0x01, 0x10 };
+            else if ((code = BlockCommand(t, command, block, data, command == 0x20 ? 0 : p + 1)) != 0x00)
+                frame = new List<byte> { 0x01, code };
             else if (command == 0x20)
-                frame.AddRange(t.Memory.Skip(block * t.BlockSize).Take(t.BlockSize));
-            else if (t.Locked[block])
-                frame = new List<byte> { 0x01, (byte)(command == 0x21 ? 0x12 : 0x11) };
-            else if (command == 0x22)
-                t.Locked[block] = true;
-            else
-                Array.Copy(req, p + 1, t.Memory, block * t.BlockSize, Math.Min(t.BlockSize, req.Length - p - 1));
+                frame.AddRange(data);
             ReplyLength = (byte)Math.Min(frame.Count, Reply.Length);
             frame.CopyTo(0, Reply, 0, ReplyLength);
             return 0x00;
