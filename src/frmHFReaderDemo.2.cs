@@ -384,6 +384,7 @@ namespace HFReaderDemo
 
 
 			cbUIDListforInfo.Items.Clear();
+			cbUserUidList.Items.Clear();
 			lbUIDList.Items.Clear();
 			labelCardNum.Text = "0";
 			tbSystemInfoData.Text = "";
@@ -626,7 +627,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			option_flags = GetState(cbWriteType.SelectedItem.ToString());
+			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
 			nStatus = StaticClassReaderA.WriteAFI(ref readerAddr, ref option_flags, uidBackup, AFI, ref para, (int)portIndex);
 
@@ -683,7 +684,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			option_flags = GetState(cbWriteType.SelectedItem.ToString());
+			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
 			nStatus = StaticClassReaderA.WriteDSFID(ref readerAddr, ref option_flags, uidBackup, DSFID, ref para, (int)portIndex);
 
@@ -717,7 +718,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			option_flags = GetState(cbWriteType.SelectedItem.ToString());
+			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
 			nStatus = StaticClassReaderA.LockAFI(ref readerAddr, ref option_flags, uidBackup, ref para, (int)portIndex);
 
@@ -750,7 +751,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			option_flags = GetState(cbWriteType.SelectedItem.ToString());
+			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
 			nStatus = StaticClassReaderA.LockDSFID(ref readerAddr, ref option_flags, uidBackup, ref para, (int)portIndex);
 	
@@ -774,6 +775,7 @@ namespace HFReaderDemo
 			if (GetCurrentUsePort() == false)
 			{
 				MessageBox.Show("Open ComPort, Please");
+				return;
 			}
 			if (rbAddressMode.Checked == true && (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null))
 			{
@@ -822,6 +824,7 @@ namespace HFReaderDemo
 			if (GetCurrentUsePort() == false)
 			{
 				MessageBox.Show("Open ComPort, Please");
+				return;
 			}
 			// The data must fill the block exactly, 8 or 16 hex characters; any other length is
 			// refused.
@@ -842,7 +845,7 @@ namespace HFReaderDemo
 					uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 				blockNum = (byte)cbBlockNumToOperation.SelectedIndex;
 				// Writes pass true, so write type B adds 0x08 to the flags.
-				option_flags = GetState((byte)(cbBlockSize.SelectedIndex * 4 + 4), cbWriteType.SelectedItem.ToString(), true);
+				option_flags = GetState((byte)(cbBlockSize.SelectedIndex * 4 + 4), Convert.ToString(cbWriteType.SelectedItem), true);
 
 				nStatus = StaticClassReaderA.WriteSingleBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, data, ref para, (int)portIndex);
 				AddCmdLog(btnWriteSingleBlock.Text, nStatus, para);
@@ -877,7 +880,7 @@ namespace HFReaderDemo
 
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
-			option_flags = GetState(cbWriteType.SelectedItem.ToString());
+			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 			blockNum = (byte)cbBlockNumToOperation.SelectedIndex;
 
 			nStatus = StaticClassReaderA.LockBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, ref para, (int)portIndex);
@@ -902,6 +905,7 @@ namespace HFReaderDemo
 			if (GetCurrentUsePort() == false)
 			{
 				MessageBox.Show("Open ComPort, Please");
+				return;
 			}
 			if (rbAddressMode.Checked == true && (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null))
 			{
@@ -949,7 +953,7 @@ namespace HFReaderDemo
 				if (nStatus == 0)
 				{
 					frmSubForm = new frmMultipleBlockDataList();
-					strSubFormTitle = cbUIDListforInfo.SelectedItem.ToString() + "  Block" + begerBlock.ToString() + " - Block" + cbEndBlockNum.SelectedIndex.ToString();
+					strSubFormTitle = Convert.ToString(cbUIDListforInfo.SelectedItem) + "  Block" + begerBlock.ToString() + " - Block" + cbEndBlockNum.SelectedIndex.ToString();
 					frmSubForm.Text = strSubFormTitle;
 					strData = ByteArrayToHexString(data).Replace(" ", "");
 					for (i = begerBlock; i < cbEndBlockNum.SelectedIndex + 1; i++)

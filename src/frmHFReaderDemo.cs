@@ -70,10 +70,10 @@ namespace HFReaderDemo
             {
                 textBox6.Text = "Mivano HF";
                 tbReadInfoAddr.Text = Convert.ToString(readerAddr, 16).PadLeft(2, '0').ToUpper();
-                // The major number is left-padded and the minor number is right-padded, so a minor
-                // of 5 shows as "50". The text built here feeds the version compare further down.
+                // Both numbers are left-padded to two digits, so a minor of 5 shows as "05". The
+                // text built here feeds the version compare further down.
                 tbReaderInfoVersion.Text = Convert.ToString(VersionInfo[0], 10).PadLeft(2, '0') +
-                    "." + Convert.ToString(VersionInfo[1], 10).PadRight(2, '0');
+                    "." + Convert.ToString(VersionInfo[1], 10).PadLeft(2, '0');
                 tbReaderInfoType.Text = GetReaderType(ReaderType);
                 // Bit 3 of the second extra version byte marks ISO/IEC 15693 support. When it is
                 // clear the protocol box stays empty after ClearReaderInformation.
@@ -170,7 +170,7 @@ namespace HFReaderDemo
                 if (tbReaderInfoType.Text == "Mivano_HF_037"
                     || tbReaderInfoType.Text == "Mivano_HF_037SC"
                     || tbReaderInfoType.Text == "Mivano_HF_036"
-                    || tbReaderInfoType.Text == "Mivano_HF_036SR"
+                    || tbReaderInfoType.Text == "Mivano_HF_036SC"
                     || tbReaderInfoType.Text == "Mivano_HF_036CF")
                 {
                     label16.Text = "LED";
@@ -540,9 +540,10 @@ namespace HFReaderDemo
                     Baud = Convert.ToByte(ComboBox_baud.SelectedIndex);
                     ret = StaticClassReaderA.AutoOpenComPort(ref ScanedPort, ref readerAddr, Baud, ref portIndex);
                     if (ret == 0x00)
+                    {
                         comboBox_baud2.SelectedIndex = Baud;
-                    // The scanned port is added to the list even when the automatic open fails.
-                    AlreadyOpenPortList.Add((int)ScanedPort);
+                        AlreadyOpenPortList.Add((int)ScanedPort);
+                    }
                 }
                 else
                 {
@@ -823,9 +824,9 @@ namespace HFReaderDemo
                 MessageBox.Show("Input Reader Address");
                 return;
             }
-            // Only the first two characters are parsed as hex. A one-character entry makes
-            // Substring throw.
-            WriteReaderAddr = System.Convert.ToByte(tbAddressToWrite.Text.Substring(0, 2), 16);
+            // Only the first two characters are parsed as hex. A one-character entry is read with
+            // a leading zero.
+            WriteReaderAddr = System.Convert.ToByte(tbAddressToWrite.Text.PadLeft(2, '0').Substring(0, 2), 16);
             ret = StaticClassReaderA.WriteComAdr(ref readerAddr, ref WriteReaderAddr, portIndex);
             if (ret == 0x00)
             {
@@ -983,19 +984,19 @@ namespace HFReaderDemo
             ret = StaticClassReaderA.GetReceiveChannelStatus(ref readerAddr, ref ChannelVal, portIndex);
             if (ret == 0x00)
             {
-                // The values are read as 1 = RX only, 2 = TX/RX plus RX only, and 3 = TX/RX. A 0
-                // leaves the box empty.
+                // The values are read as btnSetReceiveChannel_Click builds them: 1 = RX only,
+                // 2 = TX/RX, and 3 = TX/RX plus RX only. A 0 leaves the box empty.
                 if (ChannelVal == 0x01)
                 {
                     tbReceiveChannelStatus.Text = "RXOnly";
                 }
                 else if (ChannelVal == 0x02)
                 {
-                    tbReceiveChannelStatus.Text = "TX/RX + RXOnly";
+                    tbReceiveChannelStatus.Text = "TX/RX";
                 }
                 else if (ChannelVal == 0x03)
                 {
-                    tbReceiveChannelStatus.Text = "TX/RX";
+                    tbReceiveChannelStatus.Text = "TX/RX + RXOnly";
                 }
             }
             AddCmdLog("Current Receive Channel", ret);
@@ -1053,9 +1054,8 @@ namespace HFReaderDemo
                 MessageBox.Show("Open ComPort, Please");
                 return;
             }
-            // The UID is required only in address mode. In the other mode the code still reads
-            // SelectedItem, so an empty selection throws.
-            if (rbAddressMode.Checked && (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null))
+            // The UID is sent in either mode, so it is required in both.
+            if (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null)
             {
                 MessageBox.Show("Select UID");
                 return;
@@ -1075,7 +1075,7 @@ namespace HFReaderDemo
                 MessageBox.Show("Open ComPort, Please");
                 return;
             }
-            if (rbAddressMode.Checked && (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null))
+            if (cbUIDListforInfo.Items.Count == 0 || cbUIDListforInfo.SelectedItem == null)
             {
                 MessageBox.Show("Select UID");
                 return;

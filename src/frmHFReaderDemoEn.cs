@@ -182,7 +182,7 @@ namespace HFReaderDemo
                     }
                     else
                     {
-                        wtStr = new string(Encoding.ASCII.GetChars(baRecData));
+                        wtStr = new string(Encoding.ASCII.GetChars(baRecData, 0, iRecDataLen));
                     }
 
                     // Adds "\r\n" and then Environment.NewLine, which on Windows leaves one blank
@@ -200,7 +200,7 @@ namespace HFReaderDemo
                     }
                     else
                     {
-                        wtStr = new string(Encoding.ASCII.GetChars(baRecData));
+                        wtStr = new string(Encoding.ASCII.GetChars(baRecData, 0, iRecDataLen));
                     }
 
                     tbScanModeData.AppendText(wtStr);
@@ -468,6 +468,11 @@ namespace HFReaderDemo
             // Spaces are dropped, then the first two hex digits are taken as the length byte and
             // the rest as the payload. "05 01 02" gives length 5 and bytes 01 02.
             cmd = tbCmdTramsparentRead.Text.Replace(" ", "");
+            if (cmd.Length < 2)
+            {
+                MessageBox.Show("Command Too Short");
+                return;
+            }
             baSendData = new Byte[cmd.Length / 2];
             cmdDatalen = Convert.ToByte(cmd.Substring(0, 2), 16);
             cmd = cmd.Remove(0, 2);
@@ -578,6 +583,7 @@ namespace HFReaderDemo
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
+                return;
             }
             // Combo index 0 means a block size of 1 byte.
             userBlockSize = (Byte)(cbUserBlockSizeSet.SelectedIndex + 0x01);
@@ -595,6 +601,7 @@ namespace HFReaderDemo
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
+                return;
             }
             FReaderRet = StaticClassReaderA.GetUserDefinedBlocklength(ref readerAddr, ref blockReadyToGet, portIndex);
             if (FReaderRet == 0)
@@ -640,6 +647,7 @@ namespace HFReaderDemo
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
+                return;
             }
             blockAdr = (Byte)cbUserBlockNumber.SelectedIndex;
             // 0xa0 in address mode, 0xa1 otherwise. The UID is needed only in address mode and
@@ -690,6 +698,7 @@ namespace HFReaderDemo
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
+                return;
             }
 
             if ((rbtnUserAddressMode.Checked == true) && ((cbUserUidList.Items.Count == 0) || (cbUserUidList.SelectedItem == null)))
@@ -755,6 +764,7 @@ namespace HFReaderDemo
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
+                return;
             }
 
             // The input must be exactly two hex digits per block byte, so size 4 needs 8

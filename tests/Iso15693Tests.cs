@@ -24,7 +24,7 @@ namespace HFReaderDemo.Tests
             Assert.Equal(new[] { "00" + T1 }, Items("lbUIDList"));
             Assert.Equal("Card number:1", Panel(2));
             Click("btnNewInventoryScanNoAFI");
-            SystemInformation(T2);
+            Pick("cbUIDListforInfo", T2);
             Set("tbAFI", "5A");
             Click("btnWriteAFI");
             Click("btnInventoryWithAFI");
@@ -144,6 +144,14 @@ namespace HFReaderDemo.Tests
             Assert.Equal(3, rows.Length);
             Assert.Equal("2 00 CAFEBABE", rows[1]);
             Assert.StartsWith("1 00 ", rows[0]);
+            Click("btnSelect");
+            Click("rbSelectMode");
+            Open(2);
+            Pick("cbAlreadyOpenedPortList", "COM1");
+            Click("btnCloseComPort");
+            Click("btnReadMultiBlock");
+            Assert.Equal("2 00 CAFEBABE", SubFormRows()[1]);
+            Click("btnResetToReady");
         }
 
         [Fact]

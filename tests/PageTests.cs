@@ -96,6 +96,10 @@ namespace HFReaderDemo.Tests
             Pick("cbUserMaxBlockNum", 9);
             Pick("cbUserBlockNumber", 1);
             Set("tbUserDataToWrite", "A1A2A3A4A5A6");
+            Pick("cbUserUidList", -1);
+            Click("btnUserWriteSingleBlock");
+            TakeBoxes("Select UID");
+            Pick("cbUserUidList", T2);
             Click("btnUserWriteSingleBlock");
             Assert.Contains("Write: Success", Log);
             Click("btnUserReadSingleBlock");

@@ -61,14 +61,14 @@ namespace HFReaderDemo.Tests
                 "gbpOutput", "gbpWriteAddr", "gbpANT", "gbpScanTime", "gbpReceiveChannel" })
                 Assert.True(Enabled(g), g);
             Assert.Equal("Output1", Text("label15"));
-            Assert.Equal("TX/RX", Text("tbReceiveChannelStatus"));
+            Assert.Equal("TX/RX + RXOnly", Text("tbReceiveChannelStatus"));
         }
 
         [Fact]
         public void WrittenAddressIsTheOneTheReaderAnswersTo()
         {
             Open(4);
-            Set("tbAddressToWrite", "0A");
+            Set("tbAddressToWrite", "A");
             Click("btnWriteAddress");
             Assert.Equal("0A", Text("tbReadInfoAddr"));
             Set("tbReaderAddr", "0A");
@@ -124,6 +124,10 @@ namespace HFReaderDemo.Tests
             Click("btnGetReceiveChannelStatus");
             Assert.Equal("RXOnly", Text("tbReceiveChannelStatus"));
             ((CheckBox)C("checkBSetRTXChannel")).Checked = true;
+            Click("btnSetReceiveChannel");
+            Click("btnGetReceiveChannelStatus");
+            Assert.Equal("TX/RX + RXOnly", Text("tbReceiveChannelStatus"));
+            ((CheckBox)C("checkBSetRXChannel")).Checked = false;
             Click("btnSetReceiveChannel");
             Click("btnGetReceiveChannelStatus");
             Assert.Equal("TX/RX", Text("tbReceiveChannelStatus"));
