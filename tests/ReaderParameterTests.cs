@@ -119,18 +119,19 @@ namespace HFReaderDemo.Tests
             Click("btnSetAccessTime");
             Click("btnGetAccessTime");
             Assert.Equal("5", Text("tbAccessTimeGetted"));
-            ((CheckBox)C("checkBSetRXChannel")).Checked = true;
+            Assert.Equal("RXOnly", ReceiveChannel(false, true));
+            Assert.Equal("TX/RX + RXOnly", ReceiveChannel(true, true));
+            Assert.Equal("TX/RX", ReceiveChannel(true, false));
+        }
+
+        // Sets the receive channel from the two checkboxes and returns what the reader reports back.
+        private string ReceiveChannel(bool txRx, bool rxOnly)
+        {
+            ((CheckBox)C("checkBSetRTXChannel")).Checked = txRx;
+            ((CheckBox)C("checkBSetRXChannel")).Checked = rxOnly;
             Click("btnSetReceiveChannel");
             Click("btnGetReceiveChannelStatus");
-            Assert.Equal("RXOnly", Text("tbReceiveChannelStatus"));
-            ((CheckBox)C("checkBSetRTXChannel")).Checked = true;
-            Click("btnSetReceiveChannel");
-            Click("btnGetReceiveChannelStatus");
-            Assert.Equal("TX/RX + RXOnly", Text("tbReceiveChannelStatus"));
-            ((CheckBox)C("checkBSetRXChannel")).Checked = false;
-            Click("btnSetReceiveChannel");
-            Click("btnGetReceiveChannelStatus");
-            Assert.Equal("TX/RX", Text("tbReceiveChannelStatus"));
+            return Text("tbReceiveChannelStatus");
         }
 
         [Fact]
