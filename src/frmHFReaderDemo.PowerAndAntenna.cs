@@ -67,7 +67,7 @@ namespace HFReaderDemo
                 Label_Alarm.Visible = true;
                 // Bit 7 of the returned baud byte is the alarm flag: clear shows green, set shows
                 // red.
-                if (Convert.ToInt32(baud & 0x80) == 0)
+                if ((baud & 0x80) == 0)
                 {
                     Label_Alarm.ForeColor = Color.LawnGreen;
                 }
@@ -109,7 +109,7 @@ namespace HFReaderDemo
             if (fCmdRet == 0)
             {
                 // Bit 7 of the state byte clear means the antenna is calibrated.
-                if (Convert.ToInt32(state & 0x80) == 0)
+                if ((state & 0x80) == 0)
                 {
                     textBox4.Text = "Calibrated";
                 }
@@ -118,7 +118,7 @@ namespace HFReaderDemo
                     textBox4.Text = "Without calibration";
                 }
 
-                if (Convert.ToInt32(state & 0x01) == 0)
+                if ((state & 0x01) == 0)
                 {
                     textBox5.Text = "Normal";
                 }
@@ -126,8 +126,8 @@ namespace HFReaderDemo
                 {
                     // With bit 0 set, bit 1 picks the fault kind: clear means ultra-cap, set means
                     // super-threshold.
-                    if (Convert.ToInt32(state & 0x02) == 0) textBox5.Text = "Abnormal(Ultra-cap)";
-                    if (Convert.ToInt32(state & 0x02) == 2) textBox5.Text = "Abnormal(Super-threshold)";
+                    if ((state & 0x02) == 0) textBox5.Text = "Abnormal(Ultra-cap)";
+                    if ((state & 0x02) == 2) textBox5.Text = "Abnormal(Super-threshold)";
                 }
             }
 

@@ -91,7 +91,7 @@ namespace HFReaderDemo
 
 
 			option_flags = GetState();
-			nStatus = StaticClassReaderA.ResetToReady(ref readerAddr, ref option_flags, uidBackup, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.ResetToReady(ref readerAddr, ref option_flags, uidBackup, ref para, portIndex);
 
 			AddCmdLog(btnResetToReady.Text, nStatus, para);
 		}
@@ -155,7 +155,7 @@ namespace HFReaderDemo
 				AFI = Convert.ToByte(tbAFI.Text, 16);
 				option_flags = 1;
 			}
-			nStatus = StaticClassReaderA.Inventory(ref readerAddr,ref option_flags,ref AFI,tagsUIDBuffer,ref cardNum,(int)portIndex);
+			nStatus = StaticClassReaderA.Inventory(ref readerAddr,ref option_flags,ref AFI,tagsUIDBuffer,ref cardNum,portIndex);
 			if (nStatus == 0)
 			{
 				// The 9-byte buffer holds one entry, a DSFID byte and then the 8-byte UID, so only
@@ -169,7 +169,7 @@ namespace HFReaderDemo
 				labelCardNum.Text = cardNum.ToString();
 			}
 			AddCmdLog(((Button)sender).Text, nStatus);
-			nStatus = StaticClassReaderA.GetInventoryTime(ref inventoryTime,(int)portIndex);
+			nStatus = StaticClassReaderA.GetInventoryTime(ref inventoryTime,portIndex);
 			StatusBar1.Panels[2].Text = "Card number:" + cardNum.ToString();
 			StatusBar1.Panels[3].Text = "Inventory Time:" + inventoryTime.ToString() + "ms";
 		}
@@ -226,7 +226,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			nStatus = StaticClassReaderA.GetSystemInformation(ref readerAddr, ref option_flags, uidBackup, ref resp_flags, uidBuffer, ref DSFID, ref AFI, memory_size, ref ICReference, ref UIDType, (int)portIndex);
+			nStatus = StaticClassReaderA.GetSystemInformation(ref readerAddr, ref option_flags, uidBackup, ref resp_flags, uidBuffer, ref DSFID, ref AFI, memory_size, ref ICReference, ref UIDType, portIndex);
 			if (nStatus == 0)
 			{
 
@@ -467,7 +467,7 @@ namespace HFReaderDemo
 				option_flags = 0x03;	//continue inventory Use AFI
 			}
 			
-			nStatus = StaticClassReaderA.Inventory(ref readerAddr, ref option_flags, ref AFI, tagsUIDBuffer, ref cardNum, (int)portIndex);
+			nStatus = StaticClassReaderA.Inventory(ref readerAddr, ref option_flags, ref AFI, tagsUIDBuffer, ref cardNum, portIndex);
 			// Only these three statuses are parsed for UIDs. Outside test mode 0x0A adds nothing
 			// to the lists.
 			if (nStatus == 0x0B || nStatus == 0x0A || nStatus == 0x0E)
@@ -559,7 +559,7 @@ namespace HFReaderDemo
 				AddCmdLog(((Button)sender).Text, nStatus);
 
 
-			nStatus = StaticClassReaderA.GetInventoryTime(ref inventoryTime, (int)portIndex);
+			nStatus = StaticClassReaderA.GetInventoryTime(ref inventoryTime, portIndex);
 			// Each recursion level writes this after its inner call returns. The outermost call
 			// writes last, so the panel shows its own cardNum, not the deduplicated total.
 			StatusBar1.Panels[2].Text = "Card number:" + cardNum.ToString();
@@ -629,7 +629,7 @@ namespace HFReaderDemo
 
 			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
-			nStatus = StaticClassReaderA.WriteAFI(ref readerAddr, ref option_flags, uidBackup, AFI, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.WriteAFI(ref readerAddr, ref option_flags, uidBackup, AFI, ref para, portIndex);
 
 			AddCmdLog(btnWriteAFI.Text, nStatus, para);
 		}
@@ -686,7 +686,7 @@ namespace HFReaderDemo
 
 			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
-			nStatus = StaticClassReaderA.WriteDSFID(ref readerAddr, ref option_flags, uidBackup, DSFID, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.WriteDSFID(ref readerAddr, ref option_flags, uidBackup, DSFID, ref para, portIndex);
 
 			AddCmdLog(btnWriteDSFID.Text, nStatus, para);
 		}
@@ -720,7 +720,7 @@ namespace HFReaderDemo
 
 			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
-			nStatus = StaticClassReaderA.LockAFI(ref readerAddr, ref option_flags, uidBackup, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.LockAFI(ref readerAddr, ref option_flags, uidBackup, ref para, portIndex);
 
 			AddCmdLog(btnLockAFI.Text, nStatus, para);
 		}
@@ -753,7 +753,7 @@ namespace HFReaderDemo
 
 			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 
-			nStatus = StaticClassReaderA.LockDSFID(ref readerAddr, ref option_flags, uidBackup, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.LockDSFID(ref readerAddr, ref option_flags, uidBackup, ref para, portIndex);
 	
 			AddCmdLog(btnLockDSFID.Text, nStatus, para);
 		}
@@ -797,7 +797,7 @@ namespace HFReaderDemo
 			if (rbAddressMode.Checked == true)
 				uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-			nStatus = StaticClassReaderA.ReadSingleBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, ref bLen, data, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.ReadSingleBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, ref bLen, data, ref para, portIndex);
 			if (nStatus == 0)
 				tbDataReaded.Text = bLen.ToString("x2") + " " + ByteArrayToHexString(data).Replace(" ", "");
 			AddCmdLog(btnReadSingleBlock.Text, nStatus, para);
@@ -847,7 +847,7 @@ namespace HFReaderDemo
 				// Writes pass true, so write type B adds 0x08 to the flags.
 				option_flags = GetState((byte)(cbBlockSize.SelectedIndex * 4 + 4), Convert.ToString(cbWriteType.SelectedItem), true);
 
-				nStatus = StaticClassReaderA.WriteSingleBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, data, ref para, (int)portIndex);
+				nStatus = StaticClassReaderA.WriteSingleBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, data, ref para, portIndex);
 				AddCmdLog(btnWriteSingleBlock.Text, nStatus, para);
 			}
 		}
@@ -883,7 +883,7 @@ namespace HFReaderDemo
 			option_flags = GetState(Convert.ToString(cbWriteType.SelectedItem));
 			blockNum = (byte)cbBlockNumToOperation.SelectedIndex;
 
-			nStatus = StaticClassReaderA.LockBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, ref para, (int)portIndex);
+			nStatus = StaticClassReaderA.LockBlock(ref readerAddr, ref option_flags, uidBackup, blockNum, ref para, portIndex);
 		
 			AddCmdLog(btnLcokBlock.Text, nStatus, para);
 		}
@@ -949,7 +949,7 @@ namespace HFReaderDemo
 				if (rbAddressMode.Checked == true)
 					uidBackup = HexStringToByteArray(cbUIDListforInfo.SelectedItem.ToString());
 
-				nStatus = StaticClassReaderA.ReadMultipleBlock(ref readerAddr, ref option_flags, uidBackup, begerBlock, blockCount, bLen, data, ref para, (int)portIndex);
+				nStatus = StaticClassReaderA.ReadMultipleBlock(ref readerAddr, ref option_flags, uidBackup, begerBlock, blockCount, bLen, data, ref para, portIndex);
 				if (nStatus == 0)
 				{
 					frmSubForm = new frmMultipleBlockDataList();

@@ -213,7 +213,7 @@ namespace HFReaderDemo
                 // Bit 7 of the mode byte is the modulation depth: clear means 10% ASK and set
                 // means 100% ASK. The radio button for the mode the reader already has is checked
                 // and disabled, so only the other choice can be clicked.
-                if (Convert.ToInt32(Get_ParseMode & 0x80) == 0)
+                if ((Get_ParseMode & 0x80) == 0)
                 {
                     rbModulation10.Checked = true;
                     rbModulation10.Enabled = false;
@@ -226,7 +226,7 @@ namespace HFReaderDemo
                     rbModulation10.Enabled = true;
                 }
                 // Bit 0 selects the parse mode: clear means WPPM and set means DPPM.
-                if (Convert.ToInt32(Get_ParseMode & 0x01) == 0)
+                if ((Get_ParseMode & 0x01) == 0)
                 {
                     rbParseModeWPPM.Checked = true;
                     rbParseModeWPPM.Enabled = false;
@@ -240,7 +240,7 @@ namespace HFReaderDemo
                 }
                 // Bit 5 drives the radioButton3/radioButton4 pair in the same checked-and-disabled
                 // way.
-                if (Convert.ToInt32(Get_ParseMode & 0x20) == 0)
+                if ((Get_ParseMode & 0x20) == 0)
                 {
                     radioButton4.Checked = true;
                     radioButton4.Enabled = false;
@@ -542,7 +542,7 @@ namespace HFReaderDemo
                     if (ret == 0x00)
                     {
                         comboBox_baud2.SelectedIndex = Baud;
-                        AlreadyOpenPortList.Add((int)ScanedPort);
+                        AlreadyOpenPortList.Add(ScanedPort);
                     }
                 }
                 else
@@ -905,7 +905,7 @@ namespace HFReaderDemo
         private void btnWriteInventoryScanTime_Click(object sender, System.EventArgs e)
         {
             int ret = 0x30;
-            byte scanTime = Convert.ToByte(30);
+            byte scanTime = 30;
             if (GetCurrentUsePort() == false)
             {
                 MessageBox.Show("Open ComPort, Please");
@@ -1032,7 +1032,7 @@ namespace HFReaderDemo
             s = s.Replace(" ", "");
             byte[] buffer = new byte[s.Length / 2];
             for (int i = 0; i < s.Length; i += 2)
-                buffer[i / 2] = (byte)Convert.ToByte(s.Substring(i, 2), 16);
+                buffer[i / 2] = Convert.ToByte(s.Substring(i, 2), 16);
             return buffer;
         }
         String ByteArrayToHexString(byte[] data)

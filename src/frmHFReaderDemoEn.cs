@@ -114,7 +114,7 @@ namespace HFReaderDemo
                 baScanModeData[8] = 0x80;
                 baScanModeData[9] = Convert.ToByte(tbScanModeCoustomEndMark.Text);
             }
-            baScanModeData[10] = Convert.ToByte(0x00);              //Fram ID时间间隔（10ms）
+            baScanModeData[10] = 0x00;              //Fram ID时间间隔（10ms）
             FReaderRet = StaticClassReaderA.SetScanMode(ref readerAddr, baScanModeData, portIndex);
             // Logged whatever the result.
             AddCmdLog(((Button)sender).Text, FReaderRet);
@@ -122,7 +122,7 @@ namespace HFReaderDemo
             {
                 // Bit 4 comes from the radioButton13/14 choice. The activate and deactivate
                 // scanning buttons are usable only when it is 1.
-                if (Convert.ToInt32(baScanModeData[0] & 0x10) == 0)
+                if ((baScanModeData[0] & 0x10) == 0)
                 {
                     radioButton14.Checked = true;
                     button2.Enabled       = false;
@@ -362,7 +362,7 @@ namespace HFReaderDemo
 
                 
                 //Space Mark
-                if ((Byte)(baScanModeData[6] & 0x80) == 0x80)
+                if ((baScanModeData[6] & 0x80) == 0x80)
                 {
                     checkBScanModeCoustomSpaceMark.Checked = true;
                     // Written back as decimal text, so the Convert.ToByte parse in
@@ -377,7 +377,7 @@ namespace HFReaderDemo
                 }
 
                 //End Mark
-                if ((Byte)(baScanModeData[8] & 0x80) == 0x80)
+                if ((baScanModeData[8] & 0x80) == 0x80)
                 {
                     checkBScanModeCoustomEndMark.Checked = true;
                     tbScanModeCoustomEndMark.Text = Convert.ToString(baScanModeData[9]);
