@@ -66,9 +66,6 @@ namespace HFReaderDemo
 			byte option_flags;
 			byte para = 0;
 			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
-
-			uidBackup = uidBuffer;
 
 			if (GetCurrentUsePort() == false)
 			{
@@ -569,11 +566,8 @@ namespace HFReaderDemo
 
 		private void ChangeSubItem(ListViewItem ListItem, int subItemIndex, string ItemText)
 		{
-			string SubValue;
-
-			SubValue = ListItem.SubItems[subItemIndex].Text;
 			// Text is assigned only when it changes.
-			if (SubValue != ItemText)
+			if (ListItem.SubItems[subItemIndex].Text != ItemText)
 			{
 				ListItem.SubItems[subItemIndex].Text = ItemText;
 			}
@@ -598,12 +592,10 @@ namespace HFReaderDemo
 		private void btnWriteAFI_Click(object sender, System.EventArgs e)
 		{
 			byte option_flags = 0;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte para;
 			byte AFI;
 			int nStatus = 48;
-			uidBackup = uidBuffer;
 			para = 0;
 			AFI = 0;
 
@@ -655,12 +647,10 @@ namespace HFReaderDemo
 		private void btnWriteDSFID_Click(object sender, System.EventArgs e)
 		{
 			byte option_flags = 0;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte para;
 			byte DSFID;
 			int nStatus = 48;
-			uidBackup = uidBuffer;
 			para = 0;
 			DSFID = 0;
 
@@ -694,11 +684,9 @@ namespace HFReaderDemo
 		private void btnLockAFI_Click(object sender, System.EventArgs e)
 		{
 			byte option_flags = 0;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte para;
 			int nStatus = 48;
-			uidBackup = uidBuffer;
 			para = 0;
 
 			if (GetCurrentUsePort() == false)
@@ -728,11 +716,9 @@ namespace HFReaderDemo
 		private void btnLockDSFID_Click(object sender, System.EventArgs e)
 		{
 			byte option_flags = 0;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte para;
 			int nStatus = 48;
-			uidBackup = uidBuffer;
 			para = 0;
 
 			if (GetCurrentUsePort() == false)
@@ -765,11 +751,9 @@ namespace HFReaderDemo
 			int nStatus = 48;
 			byte blockNum ;
 			byte bLen = 0;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte[] data;
 
-			uidBackup = uidBuffer;
 			tbDataReaded.Text = "";
 
 			if (GetCurrentUsePort() == false)
@@ -815,11 +799,9 @@ namespace HFReaderDemo
 			byte para = 0;
 			int nStatus = 48;
 			byte blockNum;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte[] data;
 
-			uidBackup = uidBuffer;
 
 			if (GetCurrentUsePort() == false)
 			{
@@ -856,11 +838,9 @@ namespace HFReaderDemo
 		{
 			byte option_flags = 0;
 			int nStatus = 48;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte blockNum, para;
 
-			uidBackup = uidBuffer;
 			para = 0;
 			blockNum = 0;
 
@@ -895,13 +875,11 @@ namespace HFReaderDemo
 			int nStatus = 48;
 			byte begerBlock, blockCount, blockSize;
 			int i;
-			byte[] uidBackup;
-			byte[] uidBuffer = new byte[8];
+			byte[] uidBackup = new byte[8];
 			byte[] data, bLen;
 			frmMultipleBlockDataList frmSubForm;
-			string strSubFormTitle, strData;
+			string strData;
 
-			uidBackup = uidBuffer;
 			if (GetCurrentUsePort() == false)
 			{
 				MessageBox.Show("Open ComPort, Please");
@@ -953,8 +931,7 @@ namespace HFReaderDemo
 				if (nStatus == 0)
 				{
 					frmSubForm = new frmMultipleBlockDataList();
-					strSubFormTitle = Convert.ToString(cbUIDListforInfo.SelectedItem) + "  Block" + begerBlock.ToString() + " - Block" + cbEndBlockNum.SelectedIndex.ToString();
-					frmSubForm.Text = strSubFormTitle;
+					frmSubForm.Text = Convert.ToString(cbUIDListforInfo.SelectedItem) + "  Block" + begerBlock.ToString() + " - Block" + cbEndBlockNum.SelectedIndex.ToString();
 					strData = ByteArrayToHexString(data).Replace(" ", "");
 					for (i = begerBlock; i < cbEndBlockNum.SelectedIndex + 1; i++)
 					{
