@@ -1309,7 +1309,7 @@ namespace HFReaderDemo
             this.lvTestMode.Columns.Add("Manufacturer", 200);
             this.lvTestMode.Columns.Add("UID", 200);
             this.lvTestMode.Columns.Add("DSFID", 60);
-            this.timerTestMode.Tick += new EventHandler(this.timer1_Tick);
+            this.timerTestMode.Tick += new EventHandler(this.timerTestMode_Tick);
             this.timerScanMode.Interval = 1000;
             this.timerScanMode.Tick += new EventHandler(this.timerScanMode_Tick);
             this.ClientSize = new Size(820, 600);

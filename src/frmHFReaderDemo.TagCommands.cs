@@ -496,7 +496,7 @@ namespace HFReaderDemo
 				else
 				{
 					// Entries already in DSFIDAndUIDList are skipped, so a tag reported again in a
-					// continuation counts once. timer1_Tick empties the list each round.
+					// continuation counts once. timerTestMode_Tick empties the list each round.
 					DeleteRepeatUID(totalUidString,ref DSFIDAndUIDList);  //Delete Repeat Card
 					// Each entry is 18 hex characters, so 72 characters give 4 tags; the byte cast
 					// wraps above 255.
@@ -985,7 +985,7 @@ namespace HFReaderDemo
 			btnStopTestMode.Enabled = false;
 		}
 
-		private void timer1_Tick(object sender, System.EventArgs e)
+		private void timerTestMode_Tick(object sender, System.EventArgs e)
 		{
 			// The timer is stopped for the length of the scan. It is restarted only if test mode
 			// is still on and the app is not closing, so clearing either flag during a scan ends

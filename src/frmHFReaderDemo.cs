@@ -939,7 +939,7 @@ namespace HFReaderDemo
         private void btnGetAccessTime_Click(object sender, System.EventArgs e)
         {
             int ret = 0x30;
-            byte Access_RSSI = 0x00;
+            byte AccessTime = 0x00;
 
             tbAccessTimeGetted.Text = "";
             if (GetCurrentUsePort() == false)
@@ -947,10 +947,10 @@ namespace HFReaderDemo
                 MessageBox.Show("Open ComPort, Please");
                 return;
             }
-            ret = StaticClassReaderA.GetAccessTime(ref readerAddr, ref Access_RSSI, portIndex);
+            ret = StaticClassReaderA.GetAccessTime(ref readerAddr, ref AccessTime, portIndex);
             if (ret == 0x00)
             {
-                tbAccessTimeGetted.Text = Access_RSSI.ToString();
+                tbAccessTimeGetted.Text = AccessTime.ToString();
             }
             AddCmdLog("Get Access Time", ret);
         }

@@ -689,11 +689,10 @@ namespace HFReaderDemo
             Byte singleBlockDateLen = 0;
             Byte[] uid = new Byte[8];
             int i;
-            Byte[] doomDataBytes;
-            Byte[] doomLockByteGetted;
+            Byte[] blockDataBytes;
             frmMultipleBlockDataList frmBlockDataList;
-            String strDocmDateGetted;
-            String strDoomDataOneBlock;
+            String strDataGetted;
+            String strDataOneBlock;
 
             if (GetCurrentUsePort() == false)
             {
@@ -722,8 +721,7 @@ namespace HFReaderDemo
 
             // Each block is handled as one leading byte followed by UserDefineBlockSize data
             // bytes, so the buffer holds (size + 1) * count bytes. Size 4 and 3 blocks gives 15.
-            doomDataBytes = new Byte[(singleBlockDateLen + 1) * blockCount];
-            doomLockByteGetted = new Byte[blockCount];
+            blockDataBytes = new Byte[(singleBlockDateLen + 1) * blockCount];
 
             inAdrMode = 0xa0;
             if (rbtnUserAddressMode.Checked == false)
@@ -732,20 +730,20 @@ namespace HFReaderDemo
             if (rbtnUserAddressMode.Checked == true)
                 uid = HexStringToByteArray(cbUserUidList.SelectedItem.ToString());
 
-            FReaderRet = StaticClassReaderA.CustomizedReadMultipleBlock(ref readerAddr, ref inAdrMode, uid, firstBlock, blockCount, doomDataBytes, ref errCode, portIndex);
+            FReaderRet = StaticClassReaderA.CustomizedReadMultipleBlock(ref readerAddr, ref inAdrMode, uid, firstBlock, blockCount, blockDataBytes, ref errCode, portIndex);
             if (FReaderRet == 0)
             {
                 frmBlockDataList = new frmMultipleBlockDataList();
-                strDocmDateGetted = ByteArrayToHexString(doomDataBytes).Replace(" ", "");
+                strDataGetted = ByteArrayToHexString(blockDataBytes).Replace(" ", "");
                 //16进制格式
                 for (i = firstBlock; i < cbUserEndBlockNumber.SelectedIndex + 1; i++)
                 {
                     // Each block takes (UserDefineBlockSize + 1) bytes, so twice that in hex
                     // digits. With size 4, first block 2 and i = 3, the slice starts at 1 * 5 * 2
                     // = 10 and is 10 digits long.
-                    strDoomDataOneBlock = strDocmDateGetted.Substring((i - firstBlock) * (singleBlockDateLen + 1) * 2, (singleBlockDateLen + 1) * 2);
+                    strDataOneBlock = strDataGetted.Substring((i - firstBlock) * (singleBlockDateLen + 1) * 2, (singleBlockDateLen + 1) * 2);
                     frmBlockDataList.ListView1.Items.Add(i.ToString());
-                    frmBlockDataList.ListView1.Items[i - firstBlock].SubItems.Add(strDoomDataOneBlock.Insert(2, " "));
+                    frmBlockDataList.ListView1.Items[i - firstBlock].SubItems.Add(strDataOneBlock.Insert(2, " "));
                 }
                 frmBlockDataList.Show();
             }
