@@ -600,7 +600,7 @@ namespace ReaderA
             int ret = Answer(ref ComAdr, PortIndex, out r);
             if (ret == 0x00)
             {
-                Array.Copy(ScanModeData, r.ScanMode, 11);
+                Array.Copy(ScanModeData, r.ScanMode, r.ScanMode.Length);
                 r.Reported.Clear();
             }
             return ret;
@@ -611,7 +611,7 @@ namespace ReaderA
             Reader r;
             int ret = Answer(ref ComAdr, PortIndex, out r);
             if (ret == 0x00)
-                Array.Copy(r.ScanMode, ScanModeData, 11);
+                Array.Copy(r.ScanMode, ScanModeData, r.ScanMode.Length);
             return ret;
         }
 
