@@ -312,7 +312,7 @@ namespace HFReaderDemo
             this.label40 = new Label();
             this.tbResponeTramsparentWrite = new TextBox();
             this.groupBox40 = new GroupBox();
-            this.btnCmdTransparentSpecifyResponeTime = new TextBox();
+            this.tbCmdTransparentSpecifyResponeTime = new TextBox();
             this.btnTransparentSpecifyResponeTime = new Button();
             this.label41 = new Label();
             this.tbResponeTransparentSpecifyResponeTime = new TextBox();
@@ -1290,12 +1290,12 @@ namespace HFReaderDemo
             this.label40.Text = "Response";
             this.tbResponeTramsparentWrite.Location = new Point(94, 44);
             this.tbResponeTramsparentWrite.Size = new Size(680, 20);
-            this.groupBox40.Controls.AddRange(new Control[] {this.btnCmdTransparentSpecifyResponeTime, this.btnTransparentSpecifyResponeTime, this.label41, this.tbResponeTransparentSpecifyResponeTime});
+            this.groupBox40.Controls.AddRange(new Control[] {this.tbCmdTransparentSpecifyResponeTime, this.btnTransparentSpecifyResponeTime, this.label41, this.tbResponeTransparentSpecifyResponeTime});
             this.groupBox40.Location = new Point(6, 174);
             this.groupBox40.Size = new Size(792, 80);
             this.groupBox40.Text = "Customized Command: response time, flag, then the ISO 15693 request";
-            this.btnCmdTransparentSpecifyResponeTime.Location = new Point(8, 18);
-            this.btnCmdTransparentSpecifyResponeTime.Size = new Size(600, 20);
+            this.tbCmdTransparentSpecifyResponeTime.Location = new Point(8, 18);
+            this.tbCmdTransparentSpecifyResponeTime.Size = new Size(600, 20);
             this.btnTransparentSpecifyResponeTime.Location = new Point(614, 18);
             this.btnTransparentSpecifyResponeTime.Size = new Size(160, 23);
             this.btnTransparentSpecifyResponeTime.Text = "Send";
@@ -1595,7 +1595,7 @@ namespace HFReaderDemo
         private Label label40;
         private TextBox tbResponeTramsparentWrite;
         private GroupBox groupBox40;
-        private TextBox btnCmdTransparentSpecifyResponeTime;
+        private TextBox tbCmdTransparentSpecifyResponeTime;
         private Button btnTransparentSpecifyResponeTime;
         private Label label41;
         private TextBox tbResponeTransparentSpecifyResponeTime;

@@ -549,12 +549,12 @@ namespace HFReaderDemo
                 MessageBox.Show("Open ComPort, Please");
                 return;
             }
-            if (btnCmdTransparentSpecifyResponeTime.Text == "")
+            if (tbCmdTransparentSpecifyResponeTime.Text == "")
             {
                 MessageBox.Show("Input Command Data");
                 return;
             }
-            cmd = btnCmdTransparentSpecifyResponeTime.Text.Replace(" ", "");
+            cmd = tbCmdTransparentSpecifyResponeTime.Text.Replace(" ", "");
             // The layout is 4 hex digits of response time, 2 of flag, then the payload. "0010012B"
             // gives time 00 10, flag 01 and payload 2B.
             if (cmd.Length < 6)

@@ -124,7 +124,7 @@ namespace HFReaderDemo.Tests
             Assert.Equal("00 DE AD BE EF ", Send("tbCmdTramsparentRead", "04 02 20 0A", "btnTransparentRead", "tbResponeTramsparentRead"));
             Assert.Equal("00 00 00 00 00 00 00 00 00 ", Send("tbCmdTramsparentRead", "0B 22 20 " + T3 + " 00", "btnTransparentRead", "tbResponeTramsparentRead"));
             Assert.Equal("01 01 ", Send("tbCmdTramsparentRead", "02 02 99", "btnTransparentRead", "tbResponeTramsparentRead"));
-            Assert.StartsWith("00 0F 8A 6B 1C 2D 3E 4F 04 E0 ", Send("btnCmdTransparentSpecifyResponeTime", "0010 01 02 2B",
+            Assert.StartsWith("00 0F 8A 6B 1C 2D 3E 4F 04 E0 ", Send("tbCmdTransparentSpecifyResponeTime", "0010 01 02 2B",
                 "btnTransparentSpecifyResponeTime", "tbResponeTransparentSpecifyResponeTime"));
         }
 
