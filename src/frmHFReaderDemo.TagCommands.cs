@@ -802,7 +802,6 @@ namespace HFReaderDemo
 			byte[] uidBackup = new byte[8];
 			byte[] data;
 
-
 			if (GetCurrentUsePort() == false)
 			{
 				MessageBox.Show("Open ComPort, Please");
